@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Monocle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MonoMod.Utils;
 using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.Entities;

@@ -2,7 +2,6 @@ using System;
 using Monocle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MonoMod.Utils;
 using Celeste;
 using Celeste.Mod;
 using Celeste.Mod.Entities;
