@@ -61,6 +61,12 @@ public abstract class HostTest
         Run(1);
     }
 
+    protected void AssertSpeed(float x, float y)
+    {
+        Assert.Equal(x, Player.Speed.X, 2);
+        Assert.Equal(y, Player.Speed.Y, 2);
+    }
+
     protected int Played(string sound) => output.ToString().Split('\n').Count(line => line.Trim() == "sound " + sound);
 
     protected static string Animation(Entity entity) => entity.Components.OfType<Sprite>().Single().CurrentAnimationID;

@@ -34,7 +34,7 @@ namespace Celeste.Mod.dravevik.Entities
         private void OnPlayer(Player player) {
             // Also needs the "idle" animation, so the box cannot fire again until the sprite bank
             // moves "reappear" back to idle.
-            if (timer > cooldown && sprite.CurrentAnimationID == "idle") {
+            if (timer >= cooldown && sprite.CurrentAnimationID == "idle") {
                 Audio.Play("event:/lannemex/FireworkBox");
                 player.StateMachine.State = Player.StNormal;
                 player.UseRefill(false);
