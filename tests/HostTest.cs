@@ -42,6 +42,13 @@ public abstract class HostTest
         Values = values.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => v.Split('=')).ToDictionary(kv => kv[0], kv => kv[1]),
     });
 
+    protected Backdrop AddBackdrop(string tags)
+    {
+        var backdrop = new Backdrop { Tags = tags.Split(' ').ToHashSet() };
+        Level.Foreground.Backdrops.Add(backdrop);
+        return backdrop;
+    }
+
     protected void Place(float x, float y, float speedX = 0, float speedY = 0)
     {
         Player.Position = new Vector2(x, y);
