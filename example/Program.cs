@@ -75,7 +75,7 @@ for (int n = 1; n <= lines.Length; n++)
     }
     catch (Exception e)
     {
-        Console.WriteLine($"line {n}: {e.Message}: {lines[n - 1].Trim()} (skipped)");
+        Console.WriteLine($"line {n} skipped ({lines[n - 1].Trim()}): {e.Message}");
     }
 }
 return 0;
