@@ -93,6 +93,8 @@ public class CannonTests : HostTest
     [Fact]
     public void TimeWarpEndsEarlyWhenThePlayerReachesAnotherCannon()
     {
+        // In a room with no foreground backdrop, so no overlay to show or hide.
+        Level.Foreground.Backdrops.Clear();
         Add("dravevik/PlayerCannon", 1400, 100, "type=TimeWarp angle=90 strength=200 timeWarpSec=10");
         Add("dravevik/PlayerCannon", 1480, 100, "type=Blue angle=0 strength=300");
         Place(1380, 106, 120, 0);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
@@ -282,9 +283,9 @@ namespace Celeste.Mod.dravevik.Entities
             ExtendedVariantImports.TriggerFloatVariant("AirFriction", 5f, true);
             ExtendedVariantImports.TriggerFloatVariant("GameSpeed", .2f, true);
 
-            // Uses the first foreground backdrop when none is tagged "lannemexTimeWarp"; an empty
-            // foreground list throws here and in Added.
-            Backdrop bd = (Scene as Level).Foreground.Backdrops[0];
+            // Uses the first foreground backdrop when none is tagged "lannemexTimeWarp"; a room
+            // with no foreground backdrop has no overlay to show.
+            Backdrop bd = (Scene as Level).Foreground.Backdrops.FirstOrDefault();
             foreach (Backdrop tbd in (Scene as Level).Foreground.Backdrops)
             {
                 if (tbd.Tags.Contains("lannemexTimeWarp"))
@@ -300,7 +301,8 @@ namespace Celeste.Mod.dravevik.Entities
             {
                 // Alpha stays at 0.5 until 5t passes timeWarpSec - 3, the last 3 slowed seconds,
                 // then pulses up toward 1 as a warning.
-                bd.Color = new Color(1, 1, 1, (float)(.5 + ((Math.Sign(5 * t - this.timeWarpSec + 3) / 2f + 0.5f) * (Math.Pow(Math.Sin(Math.PI * ((double)(5 * t - this.timeWarpSec))), 2) / 2))));
+                if (bd != null)
+                    bd.Color = new Color(1, 1, 1, (float)(.5 + ((Math.Sign(5 * t - this.timeWarpSec + 3) / 2f + 0.5f) * (Math.Pow(Math.Sin(Math.PI * ((double)(5 * t - this.timeWarpSec))), 2) / 2))));
                 if(!player.Dead)
                     if ((player.CollideCheck<BounceDecal>() || player.CollideCheck<PlayerCannon>() || player.CollideCheck<EndRing>()) && t > 0.1)
                         t += 999;
@@ -314,11 +316,13 @@ namespace Celeste.Mod.dravevik.Entities
             // Fades the overlay from 0.5 to 0 over half a second.
             for (float t = 0.5f; t >= 0; t -= Engine.DeltaTime)
             {
-                bd.Color = new Color(1, 1, 1, t);
+                if (bd != null)
+                    bd.Color = new Color(1, 1, 1, t);
                 yield return null;
             }
 
-            bd.Color = new Color(1, 1, 1, 0);
+            if (bd != null)
+                bd.Color = new Color(1, 1, 1, 0);
 
             yield break;
         }
@@ -326,7 +330,7 @@ namespace Celeste.Mod.dravevik.Entities
         public override void Added(Scene scene)
         {
             base.Added(scene);
-            Backdrop bd = (Scene as Level).Foreground.Backdrops[0];
+            Backdrop bd = (Scene as Level).Foreground.Backdrops.FirstOrDefault();
             foreach (Backdrop tbd in (Scene as Level).Foreground.Backdrops)
             {
                 if (tbd.Tags.Contains("lannemexTimeWarp"))
@@ -335,8 +339,10 @@ namespace Celeste.Mod.dravevik.Entities
                     break;
                 }
             }
-            // Hides the time-warp overlay whenever a cannon enters the scene.
-            bd.Color = new Color(1, 1, 1, 0);
+            // Hides the time-warp overlay whenever a cannon enters the scene; a room with no
+            // foreground backdrop has none to hide.
+            if (bd != null)
+                bd.Color = new Color(1, 1, 1, 0);
         }
 
         public override void Update()
