@@ -49,8 +49,14 @@ public class BoxTests : HostTest
     {
         var decal = Add("dravevik/BounceDecal", 300, 100, Decal + " flag=a");
         var once = Add("dravevik/BounceDecal", 500, 100, Decal + " flag=b destroy=true");
+        // A weak bounce out of a big hitbox takes several frames: still one touch.
+        Add("dravevik/BounceDecal", 700, 100, Decal.Replace("250 sizeX=16 sizeY=16", "60 sizeX=16 sizeY=64") + " flag=c");
         foreach (bool expected in new[] { true, false })
         {
+            Place(700, 140, 0, -120);
+            Run(4);
+            Assert.Equal(expected, Level.Session.GetFlag("c"));
+            Run(30);
             Place(300, 118, 0, -120);
             Run(2);
             Assert.Equal(expected, Level.Session.GetFlag("a"));

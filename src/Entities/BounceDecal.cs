@@ -31,6 +31,9 @@ namespace Celeste.Mod.dravevik.Entities
         private float angle;
 
         private bool destroyed;
+        // True while the player overlaps the hitbox, so one touch counts once however many frames
+        // it lasts.
+        private bool touching;
 
         public BounceDecal(EntityData data, Vector2 offset) : base(data.Position + offset)
         {
@@ -72,7 +75,7 @@ namespace Celeste.Mod.dravevik.Entities
 
         private void OnPlayer(Player player)
         {
-            if(!destroyed)
+            if(!destroyed && !touching)
             {
                 // Toggles the flag on every accepted touch, so an even number of hits leaves it as
                 // it was.
@@ -89,6 +92,14 @@ namespace Celeste.Mod.dravevik.Entities
                 if (destroy)
                     destroyed = true;
             }
+            touching = true;
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            if (!CollideCheck<Player>())
+                touching = false;
         }
 
         private IEnumerator Knockback(Vector2 playerPos)
