@@ -124,5 +124,11 @@ public class BoxTests : HostTest
         }
         Assert.Equal(2, Played("a"));
         Assert.Equal(1, Played("c"));
+        // A weak launch from deep inside takes several frames to leave the box: still one touch.
+        var weak = Add("dravevik/MorphBox", 700, 100, "strengthA=30 strengthB=200 strengthC=300 soundA=d soundB=e soundC=f");
+        Place(701, 112, 0, -60);
+        Run(70);
+        Assert.Equal(30, Player.Speed.Length(), 3);
+        Assert.Equal("morphA", Animation(weak));
     }
 }

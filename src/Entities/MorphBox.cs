@@ -20,6 +20,9 @@ namespace Celeste.Mod.dravevik.Entities
         private string[] sounds;
         private int phase = 0;
         private string[] anims = { "morphA", "morphB", "morphC" };
+        // True while the player overlaps the box, so one touch fires once however many frames it
+        // lasts.
+        private bool touching;
 
         public MorphBox(EntityData data, Vector2 offset)
         : base(data.Position + offset) {
@@ -34,9 +37,12 @@ namespace Celeste.Mod.dravevik.Entities
         }
 
         /// <summary>
-        /// There is no cooldown, so each frame of overlap fires again and advances the phase.
+        /// Fires once per touch and advances the phase.
         /// </summary>
         private void OnPlayer(Player player) {
+            if (touching)
+                return;
+            touching = true;
             // The fixed 14,13 offset sets the wobble direction; unlike the other boxes, the
             // amplitude is not scaled.
             Add(new Coroutine(Knockback(Position + new Vector2(14,13) - player.Center)));
@@ -49,6 +55,12 @@ namespace Celeste.Mod.dravevik.Entities
             phase++;
             if(phase > 2)
                 phase = 0;
+        }
+
+        public override void Update() {
+            base.Update();
+            if (!CollideCheck<Player>())
+                touching = false;
         }
 
         private IEnumerator Knockback(Vector2 playerPos) {
