@@ -59,7 +59,7 @@ namespace Celeste.Mod.dravevik.Entities
 
         public override void Update() {
             base.Update();
-            if (!CollideCheck<Player>())
+            if (touching && !CollideCheck<Player>())
                 touching = false;
         }
 
