@@ -1,4 +1,4 @@
-// The start: does the host's part on the stand-in from stubs/. It loads the mod's graphics, registers
+// Example host: does the host's part on the stand-in from stubs/. It loads the mod's graphics, registers
 // the ExtendedVariantMode replacement and then the mod from its everest.yaml, as the loader would,
 // and runs a level script: backdrop, entity, player, frames, jump, movex, reload (see README.md).
 using System.Collections;

@@ -9,7 +9,7 @@ using Monocle;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Plays the host's part as the start does: the mod's graphics, the ExtendedVariantMode replacement,
+/// Plays the host's part as the example does: the mod's graphics, the ExtendedVariantMode replacement,
 /// then the mod loaded from its everest.yaml; each test gets its own Level with a Player.
 /// </summary>
 public abstract class HostTest
