@@ -17,10 +17,10 @@ namespace Celeste.Mod.dravevik;
         /// Settings and Session are only valid after the constructor has set Instance, so reading
         /// them before the module is constructed throws.
         /// </summary>
-        public static dravevikModuleSettings Settings => (Instance as dravevikModule)._Settings as dravevikModuleSettings;
+        public static dravevikModuleSettings Settings => Instance._Settings as dravevikModuleSettings;
 
         public override Type SessionType => typeof(dravevikModuleSession);
-        public static dravevikModuleSession Session => (Instance as dravevikModule)._Session as dravevikModuleSession;
+        public static dravevikModuleSession Session => Instance._Session as dravevikModuleSession;
 
         public dravevikModule()
         {

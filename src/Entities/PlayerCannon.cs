@@ -302,7 +302,7 @@ namespace Celeste.Mod.dravevik.Entities
                 // Alpha stays at 0.5 until 5t passes timeWarpSec - 3, the last 3 slowed seconds,
                 // then pulses up toward 1 as a warning.
                 if (bd != null)
-                    bd.Color = new Color(1, 1, 1, (float)(.5 + ((Math.Sign(5 * t - this.timeWarpSec + 3) / 2f + 0.5f) * (Math.Pow(Math.Sin(Math.PI * ((double)(5 * t - this.timeWarpSec))), 2) / 2))));
+                    bd.Color = new Color(1, 1, 1, (float)(.5 + ((Math.Sign(5 * t - this.timeWarpSec + 3) / 2f + 0.5f) * (Math.Pow(Math.Sin(Math.PI * (5 * t - this.timeWarpSec)), 2) / 2))));
                 if(!player.Dead)
                     if ((player.CollideCheck<BounceDecal>() || player.CollideCheck<PlayerCannon>() || player.CollideCheck<EndRing>()) && t > 0.1)
                         t += 999;
