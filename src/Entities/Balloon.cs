@@ -76,18 +76,18 @@ namespace Celeste.Mod.dravevik.Entities
             }
         }
 
-        private IEnumerator Knockback(Vector2 playerPos, Vector2 pos = default) {
+        private IEnumerator Knockback(Vector2 awayFromPlayer, Vector2 offset = default) {
             // t grows by 2.5 per second, so the wobble lasts about 2 s; the factor 1 - t/5 falls
             // linearly from 1 to 0.
             for (float t = 0; t < 5f; t += Engine.DeltaTime * 2.5f) {
-                // Removes the previous frame's offset (pos) and adds the new one, so the wobble
+                // Removes the previous frame's offset and adds the new one, so the wobble
                 // never drifts away from where it began.
                 Position += this.knockback * Math.Max(-t / 5f + 1,0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y) - pos;
-                pos = this.knockback * Math.Max(-t / 5f + 1, 0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y);
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y) - offset;
+                offset = this.knockback * Math.Max(-t / 5f + 1, 0) * new Vector2(
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y);
                 yield return null;
             }
             yield break;

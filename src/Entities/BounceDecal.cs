@@ -102,9 +102,9 @@ namespace Celeste.Mod.dravevik.Entities
                 touching = false;
         }
 
-        private IEnumerator Knockback(Vector2 playerPos)
+        private IEnumerator Knockback(Vector2 awayFromPlayer)
         {
-            Vector2 pos = new Vector2();
+            Vector2 offset = new Vector2();
             // knockbackSpeed scales how quickly t reaches 5; a value of 1 gives a 5 s wobble, and
             // 0 keeps the loop running forever.
             for (float t = 0; t < 5f; t += Engine.DeltaTime * knockbackSpeed)
@@ -112,11 +112,11 @@ namespace Celeste.Mod.dravevik.Entities
                 // Applies only the change since the last frame, so Position returns to its start
                 // once the factor reaches 0.
                 Position += this.knockback * Math.Max(-t / 5f + 1, 0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y) - pos;
-                pos = this.knockback * Math.Max(-t / 5f + 1, 0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y);
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y) - offset;
+                offset = this.knockback * Math.Max(-t / 5f + 1, 0) * new Vector2(
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y);
                 yield return null;
             }
             yield break;

@@ -63,15 +63,15 @@ namespace Celeste.Mod.dravevik.Entities
                 touching = false;
         }
 
-        private IEnumerator Knockback(Vector2 playerPos) {
-            Vector2 pos = new Vector2();
+        private IEnumerator Knockback(Vector2 awayFromPlayer) {
+            Vector2 offset = new Vector2();
             for(float t = 0; t < 5f; t += Engine.DeltaTime * 5) {
                 Position += Math.Max(-t / 5f + 1, 0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y) - pos;
-                pos = Math.Max(-t / 5f + 1, 0) * new Vector2(
-                    (float)Math.Sin(t) * playerPos.X,
-                    (float)Math.Sin(t) * playerPos.Y);
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y) - offset;
+                offset = Math.Max(-t / 5f + 1, 0) * new Vector2(
+                    (float)Math.Sin(t) * awayFromPlayer.X,
+                    (float)Math.Sin(t) * awayFromPlayer.Y);
                 yield return null;
             }
             yield break;
