@@ -92,8 +92,8 @@ namespace Celeste.Mod.dravevik.Entities
                     Audio.Play("event:/lannemex/TimeCannonCharge");
                 player.StateMachine.State = Player.StNormal;
                 inCannon = true;
-                // Reset to 0.15 every frame while the player is held; Update counts it down, and
-                // re-entry is allowed once it reaches 0 or below.
+                // Set to 0.2 on entry, and held at 0.15 by the Launch loops of the cannons that fire
+                // on jump; Update counts it down, and re-entry is allowed once it reaches 0 or below.
                 cooldown = 0.2f;
                 player.Visible = false;
                 sprite.Play("full");
